@@ -28,7 +28,7 @@ namespace Paris
             OptionType = optionType;
         }
 
-        public Type OptionType { get; set; }
+        public Type OptionType { get; }
     }
 
     public enum Quality
