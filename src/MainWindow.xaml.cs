@@ -121,7 +121,7 @@ namespace Launcher
         void FindSettings()
         {
             // Scans the working directory, not the launcher's own folder, for a .NET exe declaring
-            // Paris.ParamFlag. Assembly.LoadFrom throws on a non-.NET exe, which stops the scan.
+            // Paris.ParamFlag. A non-.NET exe can't be loaded and is skipped.
             var assembly = Assembly.GetExecutingAssembly();
             var dir = new DirectoryInfo( Environment.CurrentDirectory );
             foreach( var exe in dir.GetFiles( "*.exe" ) )
@@ -130,7 +130,15 @@ namespace Launcher
                 if ( exe.FullName != assembly.Location )
                 {
                     // A loaded assembly stays in the process until it exits.
-                    var asm = Assembly.LoadFrom( exe.FullName );
+                    Assembly asm;
+                    try
+                    {
+                        asm = Assembly.LoadFrom( exe.FullName );
+                    }
+                    catch ( BadImageFormatException )
+                    {
+                        continue;
+                    }
 
                     // A flags enum is required. The options enum and its attribute are optional.
                     var ParamFlag = asm.GetType( "Paris.ParamFlag" );
@@ -201,9 +209,9 @@ namespace Launcher
 
                                     string[] parameterList = null;
                                     // The attribute type is found by name in the game assembly,
-                                    // because the launcher has no reference to it. If
-                                    // ParamOptionsAttribute is null, GetCustomAttributes throws.
-                                    var opts = info.GetCustomAttributes( ParamOptionsAttribute ).FirstOrDefault();
+                                    // because the launcher has no reference to it. A game
+                                    // without it gets no option controls.
+                                    var opts = ParamOptionsAttribute != null ? info.GetCustomAttributes( ParamOptionsAttribute ).FirstOrDefault() : null;
                                     if ( opts != null )
                                     {
                                         var prop = opts.GetType().GetProperty( "OptionType" );
@@ -257,6 +265,10 @@ namespace Launcher
         /// </summary>
         private void LaunchClick( object sender, RoutedEventArgs e )
         {
+            // With no game exe found there is nothing to start.
+            if ( exePath.Length == 0 )
+                return;
+
             var process = new System.Diagnostics.Process();
             process.StartInfo.FileName = exePath;
             // The free text goes first, and each switch is appended with one space before it.
@@ -289,7 +301,6 @@ namespace Launcher
                 }
             }
 
-            // If no game exe was found, exePath is empty and Start throws.
             process.Start();
             // Closing here triggers the Closing handler, so the choices just used are saved.
             Close();

@@ -163,6 +163,7 @@ namespace Launcher.Controls
             // This blocks the UI thread until the installer exits, so the following check sees the
             // result of the install.
             installerProcess.WaitForExit();
+            installerProcess.Dispose();
 
             // Re-check the path to see if it was installed
             RefreshInstalled();
