@@ -191,7 +191,8 @@ namespace Launcher
                             }
                         }
 
-                        if ( ParamOptions != null )
+                        // Without the attribute type, no option has a usable attribute.
+                        if ( ParamOptions != null && ParamOptionsAttribute != null )
                         {
                             foreach ( var f in Enum.GetValues( ParamOptions ) )
                             {
@@ -209,9 +210,8 @@ namespace Launcher
 
                                     string[] parameterList = null;
                                     // The attribute type is found by name in the game assembly,
-                                    // because the launcher has no reference to it. A game
-                                    // without it gets no option controls.
-                                    var opts = ParamOptionsAttribute != null ? info.GetCustomAttributes( ParamOptionsAttribute ).FirstOrDefault() : null;
+                                    // because the launcher has no reference to it.
+                                    var opts = info.GetCustomAttributes( ParamOptionsAttribute ).FirstOrDefault();
                                     if ( opts != null )
                                     {
                                         var prop = opts.GetType().GetProperty( "OptionType" );
