@@ -231,15 +231,13 @@ namespace Launcher
                                     {
                                         description += string.Format( " (-{0}=[VALUE])", f.ToString().ToLower() );
 
-                                        // This local shadows the field, so the saved settings are
-                                        // reached through this.settings.
-                                        var settings = new Controls.ParamOptionsControl( f.ToString(), parameterList );
-                                        settings.ToolTip = description;
+                                        var optionControl = new Controls.ParamOptionsControl( f.ToString(), parameterList );
+                                        optionControl.ToolTip = description;
 
-                                        if ( this.settings.OptionsParams.ContainsKey( f.ToString() ) )
-                                            settings.Value = this.settings.OptionsParams[ f.ToString() ];
+                                        if ( settings.OptionsParams.ContainsKey( f.ToString() ) )
+                                            optionControl.Value = settings.OptionsParams[ f.ToString() ];
 
-                                        m_flags.Children.Add( settings );
+                                        m_flags.Children.Add( optionControl );
                                     }
                                 }
                             }
