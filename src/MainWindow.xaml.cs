@@ -151,8 +151,7 @@ namespace Launcher
                         string exeName = Path.GetFileNameWithoutExtension( exe.FullName );
 
                         // determine settings path
-                        string PersonalFolder = Environment.GetFolderPath( Environment.SpecialFolder.Personal ) + string.Format( SAVESYSTEM_PATH, "Example Studio", exeName, "LauncherSettings.json" );
-                        settingsPath = PersonalFolder;
+                        settingsPath = Environment.GetFolderPath( Environment.SpecialFolder.Personal ) + string.Format( SAVESYSTEM_PATH, "Example Studio", exeName, "LauncherSettings.json" );
                         // Settings must be loaded before any control is built, because each
                         // control takes its initial state from them.
                         LoadSettings();
